@@ -122,7 +122,7 @@ namespace alleNor.BackupLightroomFiles
                 // holds either the parameter key or a full resource message, so it is always
                 // appended.
                 ShowHelp(
-                    (string.IsNullOrEmpty(ex.Message) || ex.Message.StartsWith("\r\n")
+                    (string.IsNullOrEmpty(ex.Message) || ex.Message.StartsWith(Environment.NewLine)
                          ? Resources.MissingOrInvalidParameter
                          : ex.Message) + ex.ParamName);
                 Environment.Exit(1);

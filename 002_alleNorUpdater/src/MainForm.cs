@@ -577,24 +577,33 @@ namespace alleNor.Updater
             
             // Drops every handler on the worker, including the per-run lambdas from
             // CheckForUpdates and btnUpdateNow_Click. Without this they would pile up and run
-            // again on the next run. This relies on BackgroundWorker's private member names; if a
-            // name is not found, GetField returns null and the call throws.
-            object doWorkKey = typeof(BackgroundWorker).GetField("doWorkKey", 
-                BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
-            object progressChangedKey = typeof(BackgroundWorker).GetField("progressChangedKey", 
-                BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
-            object runWorkerCompletedKey = typeof(BackgroundWorker).GetField("runWorkerCompletedKey", 
-                BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
+            // again on the next run. This relies on BackgroundWorker's private members: the
+            // .NET Framework keeps the handlers in Events under static keys, Mono in instance
+            // fields named like the events.
+            if (typeof(BackgroundWorker).GetField("doWorkKey", BindingFlags.Static | BindingFlags.NonPublic) == null)
+            {
+                foreach (var name in new[] { "DoWork", "ProgressChanged", "RunWorkerCompleted" })
+                    typeof(BackgroundWorker).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bgWorker, null);
+            }
+            else
+            {
+                object doWorkKey = typeof(BackgroundWorker).GetField("doWorkKey", 
+                    BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
+                object progressChangedKey = typeof(BackgroundWorker).GetField("progressChangedKey", 
+                    BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
+                object runWorkerCompletedKey = typeof(BackgroundWorker).GetField("runWorkerCompletedKey", 
+                    BindingFlags.Static | BindingFlags.NonPublic).GetValue(bgWorker);
 
-            var events = typeof(BackgroundWorker).GetProperty("Events", 
-                BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bgWorker, null) as EventHandlerList;
+                var events = typeof(BackgroundWorker).GetProperty("Events", 
+                    BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bgWorker, null) as EventHandlerList;
 
-            // events[key] returns the combined delegate, so each removal clears all subscribers
-            // for that event. Handlers already running in this invocation still finish, because
-            // the delegate being invoked was captured before the removal.
-            events.RemoveHandler(doWorkKey, events[doWorkKey]);
-            events.RemoveHandler(progressChangedKey, events[progressChangedKey]);
-            events.RemoveHandler(runWorkerCompletedKey, events[runWorkerCompletedKey]);
+                // events[key] returns the combined delegate, so each removal clears all subscribers
+                // for that event. Handlers already running in this invocation still finish, because
+                // the delegate being invoked was captured before the removal.
+                events.RemoveHandler(doWorkKey, events[doWorkKey]);
+                events.RemoveHandler(progressChangedKey, events[progressChangedKey]);
+                events.RemoveHandler(runWorkerCompletedKey, events[runWorkerCompletedKey]);
+            }
 
             // Re-adding after the removal restores the designer handlers, and they run before any
             // per-run lambdas added later.

@@ -39,7 +39,7 @@ namespace alleNor.Updater
                 if (upd && (!psw.ContainsKey("d") || !psw.ContainsKey("v")))
                     return;
 
-                UpdateService.Instance.MarkProgramAsUpdatable(psw["p"], psw["v"], psw["d"], upd);
+                UpdateService.Instance.MarkProgramAsUpdatable(psw["p"], psw.GetValueOrDefault("v"), psw.GetValueOrDefault("d"), upd);
                 if (upd)
                     UpdateService.Instance.AutoRunUpdate(upd);
 

@@ -158,10 +158,12 @@ namespace alleNor.BackupLightroomFiles.Services
         {
             var sb = new StringBuilder();
 
-            // Requires at least one path, because First throws on an empty collection. Segments
+            // An empty collection has an empty common path. Segments
             // come from the longest path and are kept while every path starts with the prefix
             // built so far. For "C:/Photos/2019/" and "C:/Photos/2020/" the result is
             // "C:/Photos/".
+            if (paths.Count == 0)
+                return "";
             foreach (var ix in paths.First(x => x.Length == paths.Max(y => y.Length)).Split(new[] { '/' },
                 StringSplitOptions.RemoveEmptyEntries))
             {
@@ -205,7 +207,7 @@ namespace alleNor.BackupLightroomFiles.Services
             try
             {
                 Console.Write(Resources.Backup_0, filename);
-                if (overwrite == Parameters.Overwrite.Always || overwrite == Parameters.Overwrite.OnlyNewer)
+                if (overwrite == Parameters.Overwrite.Prompt || overwrite == Parameters.Overwrite.OnlyNewer)
                 {
                     var fileExists = File.Exists(targetDir + filename); 
                     if (overwrite == Parameters.Overwrite.OnlyNewer & fileExists)

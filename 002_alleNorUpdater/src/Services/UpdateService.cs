@@ -94,7 +94,8 @@ namespace alleNor.Updater.Services
 					using (MemoryStream ms = new MemoryStream())
 					{
 						var update = UnzipUpdate(stream, ui);
-						if (info.Name != update.Program || info.Version >= update.Version)
+						// Mono's registry keeps key names in lower case, so GetPrograms may name a program so.
+						if (!String.Equals(info.Name, update.Program, StringComparison.OrdinalIgnoreCase) || info.Version >= update.Version)
 							throw new InvalidDataException(String.Format(Resources.UpdateIncompatible, update.Program, update.Version, info.Name, info.Version));
 
 						update.ProgramInfo = info;
@@ -222,7 +223,7 @@ namespace alleNor.Updater.Services
 			if (mayUpdate)
 			{
 				RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\alleNor\\Update\\" + program);
-				key.SetValue(null, location.EndsWith("\"") ? location : location + "\"");
+				key.SetValue(null, location.EndsWith("\\") ? location : location + "\\");
 				key.SetValue("Version", version);
 			}
 			else
