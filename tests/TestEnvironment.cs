@@ -80,10 +80,50 @@ namespace alleNor.Tests
             }
         }
 
+        private static Control _ui;
+
         /// <summary>
-        /// Handles the modal dialogs that <paramref name="show"/> opens, one step each, in order.
+        /// Runs <paramref name="action"/> on the one thread that shows the tests' windows: Mono's
+        /// Windows Forms doesn't take to a new window thread once another has shown one.
+        /// </summary>
+        public static T OnUi<T>(Func<T> action)
+        {
+            if (_ui == null)
+            {
+                var ready = new ManualResetEventSlim();
+                var thread = new Thread(() =>
+                {
+                    _ui = new Control();
+                    _ui.CreateControl();
+                    ready.Set();
+                    Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.Wait();
+            }
+            try
+            {
+                return (T)_ui.Invoke(action);
+            }
+            catch (System.Reflection.TargetInvocationException e)
+            {
+                // Mono's Invoke wraps what the action threw.
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Handles the modal dialogs that <paramref name="show"/> opens, one step each, in order,
+        /// on the window thread.
         /// </summary>
         public static T WithDialogs<T>(Func<T> show, params Action<Form>[] steps)
+        {
+            return OnUi(() => HandleDialogs(show, steps));
+        }
+
+        private static T HandleDialogs<T>(Func<T> show, Action<Form>[] steps)
         {
             Form last = null;
             int next = 0, idle = 0;
