@@ -137,7 +137,9 @@ namespace alleNor.Tests
                 if (form == null || form == last || next >= steps.Length)
                     return;
                 last = form;
-                steps[next++](form);
+                // Run outside the tick: Mono doesn't tick a timer again before its handler returns.
+                var step = steps[next++];
+                form.BeginInvoke((Action)(() => step(form)));
             };
             timer.Start();
             try

@@ -174,6 +174,7 @@ namespace alleNor.Tests
             });
 
             Assert.Equal("The check for updates failed.|Checking for updates of broken failed\n.", message);
+            Assert.Contains("----------------------- Checking for updates of broken failed", details);
             Assert.Contains("(500)", details);
             Assert.Empty(form.AvailUpdates);
         }
