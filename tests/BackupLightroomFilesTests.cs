@@ -117,10 +117,12 @@ namespace alleNor.Tests
         {
             File.Delete(Path.Combine(_dir, "Photos/2019/trip/a.cr2"));
 
-            var (exitCode, output) = Run("-q -c " + _catalog + " -t " + _target);
+            var (exitCode, output) = Run("-q -v -l run.log -c " + _catalog + " -t " + _target);
 
             Assert.Equal(1, exitCode);
             Assert.Contains("ERROR: Cannot copy", output);
+            Assert.Contains("See the log file for further details.", output);
+            Assert.Contains("Stack Trace:", File.ReadAllText(Path.Combine(_dir, "run.log")));
             Assert.Contains("Finished with errors.", output);
             Assert.True(File.Exists(Target("2019/trip/a.xmp")));
             Assert.True(File.Exists(Target("2020/home/c.jpg")));

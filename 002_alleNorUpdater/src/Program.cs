@@ -34,8 +34,8 @@ namespace alleNor.Updater
             {
                 // With update other than "1" only the flag is set and no update run follows.
                 var upd = psw["update"] == "1";
-                // Marking a program as updatable needs its directory and version as well; without
-                // them the call below would throw on the missing keys.
+                // Marking a program as updatable needs its directory and version as well; removing
+                // it needs only the name.
                 if (upd && (!psw.ContainsKey("d") || !psw.ContainsKey("v")))
                     return;
 
