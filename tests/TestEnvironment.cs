@@ -18,7 +18,7 @@ namespace System.Runtime.CompilerServices
 namespace alleNor.Tests
 {
     /// <summary>
-    /// Points Mono's LocalMachine registry at a temporary folder before anything reads it, so
+    /// Points Mono's LocalMachine registry at a folder of the test run before anything reads it, so
     /// that the tests leave the machine's alone; started programs inherit it. CurrentUser
     /// can't be moved: tests remove what they write there.
     /// </summary>
@@ -29,13 +29,12 @@ namespace alleNor.Tests
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void Initialize()
         {
-            Root = Path.Combine(Path.GetTempPath(), "alleNor.Tests." + Guid.NewGuid().ToString("N"));
+            // The last run's files are left for a look until the next run.
+            Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "run");
+            if (Directory.Exists(Root))
+                Directory.Delete(Root, true);
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
-            {
-                try { Directory.Delete(Root, true); } catch (IOException) { }
-            };
         }
 
         public static string NewFolder()
