@@ -103,7 +103,8 @@ namespace alleNor.Tests
         [Fact]
         public void BackupCopiesUnderTheTargetWithoutTheCommonRoot()
         {
-            var (exitCode, output) = Run("-q -c " + _catalog + " -t " + _target + " -r 3");
+            // The target is relative to the run's folder, _dir.
+            var (exitCode, output) = Run("-q -c " + _catalog + " -t target -r 3");
 
             Assert.Equal(0, exitCode);
             Assert.Contains("Succeeded", output);

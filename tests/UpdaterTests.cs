@@ -189,10 +189,11 @@ namespace alleNor.Tests
             var key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\alleNor\\Update\\Registered");
             Assert.Equal("/opt/registered\\", key.GetValue(null));
             Assert.Equal("1.5.0.0", key.GetValue("Version"));
-            Assert.EndsWith("UpdateCheck.exe", (string)autorun());
+            Assert.Equal("\"" + typeof(UpdateService).Assembly.Location + "\" -q", autorun());
 
             main("-update 0 -p Registered");
             Assert.Null(Registry.LocalMachine.OpenSubKey("SOFTWARE\\alleNor\\Update\\Registered"));
+            main("-autocheck 0");
             main("-autocheck 0");
             Assert.Null(autorun());
             main("-autocheck 1");
@@ -301,7 +302,7 @@ namespace alleNor.Tests
         }
 
         [Fact]
-        public void FailedWriteIsRetriedIgnoredOrAborted()
+        public void FailedWriteIsRetriedIgnoredOrAbortedAndSetupExeRunsInTheProgramFolder()
         {
             var dir = TestEnvironment.NewFolder();
             foreach (var blocked in new[] { "retry.txt", "ignore.txt", "abort.txt" })
@@ -331,6 +332,16 @@ namespace alleNor.Tests
             update.Files = new[] { File1("", "after.txt", "") };
             update.RunSetupExe = true;
             Assert.Throws<FileNotFoundException>(() => _service.InstallUpdate(update, ui));
+
+            // A setup.exe that writes the folder it runs in.
+            var setup = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(
+                new System.CodeDom.Compiler.CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(TestEnvironment.NewFolder(), "setup.exe") },
+                "class Setup { static void Main() { System.IO.File.WriteAllText(\"ran\", System.Environment.CurrentDirectory); } }");
+            update.Files = new[] { new UpdateFile { Directory = "", Filename = "setup.exe", Data = File.ReadAllBytes(setup.PathToAssembly) } };
+            _service.InstallUpdate(update, ui);
+            var ran = Path.Combine(dir, "ran");
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(ran) && File.ReadAllText(ran) != "", 30000));
+            Assert.Equal(dir, File.ReadAllText(ran));
         }
 
         private class RecordingUI : IUpdateUI

@@ -23,8 +23,8 @@ namespace alleNor.Updater
 
             // Autorun-Switch bzw. Programmname und Pfad ermitteln
             var psw = args.ParseParams();
-            // A present "autocheck" switch runs the silent update check and exits without ever
-            // creating a window or touching the registry entry below.
+            // A present "autocheck" switch sets or removes the autorun entry of the silent update
+            // check (-q) and exits without ever creating a window or touching the registry entry below.
             if (psw.ContainsKey("autocheck"))
             {
                 UpdateService.Instance.AutoRunUpdate(psw["autocheck"] == "1");

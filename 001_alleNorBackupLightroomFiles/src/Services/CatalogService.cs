@@ -186,9 +186,9 @@ namespace alleNor.BackupLightroomFiles.Services
         {
             var targetDir = Parameters.TargetDir;
             // TargetDirectory is appended directly, so the target folder must end with a
-            // separator.
-            if (!targetDir.EndsWith(@"\"))
-                targetDir += @"\";
+            // separator: the platform's, since MONO_IOMAP maps a backslash only in an absolute path.
+            if (!targetDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                targetDir += Path.DirectorySeparatorChar;
 
             var overwrite = Parameters.OverwriteFiles;
 

@@ -143,7 +143,7 @@ namespace alleNor.Updater.Services
 				if (setup == null) throw new FileNotFoundException(Resources.SetupExeNotFound);
 
 				var processInfo = new ProcessStartInfo(Path.Combine(prefix + setup.Directory, setup.Filename));
-				processInfo.WorkingDirectory = prefix + setup.Directory;
+				processInfo.WorkingDirectory = Path.GetFullPath(prefix + setup.Directory);
 				processInfo.UseShellExecute = false;
 				Process process = new Process();
 				process.StartInfo = processInfo;
@@ -239,11 +239,11 @@ namespace alleNor.Updater.Services
 			RegistryKey run = Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run");
 			if (mayAutoRun)
 			{
-				run.SetValue("alleNor Updater", Path.Combine(Path.GetDirectoryName(assembly.Location), "UpdateCheck.exe"));
+				run.SetValue("alleNor Updater", "\"" + assembly.Location + "\" -q");
 			}
 			else
 			{
-				run.DeleteValue("alleNor Updater");
+				run.DeleteValue("alleNor Updater", false);
 			}
 		}
 

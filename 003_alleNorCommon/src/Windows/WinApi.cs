@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace alleNor.Common.Windows {
     public static class WinApi {
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", SetLastError = true)]
         public static extern Int32 RegisterHotKey(IntPtr handle, Int32 id, Int32 fsModifier, Int32 vk);
 
         public static Int32 RegisterHotKey(Form f, Keys key, bool throwExceptionOnFailure) {
