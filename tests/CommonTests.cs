@@ -93,7 +93,7 @@ namespace alleNor.Tests
                 dialog.Close();
             });
 
-            Assert.Equal("Text|Outer\n\nInner\n.", messages);
+            Assert.Equal("Text|Outer\n\nInner", messages);
             Assert.False(shownAtFirst);
             Assert.True(shown);
             Assert.Contains("File: a.txt", details);
@@ -112,7 +112,7 @@ namespace alleNor.Tests
                 dialog.Close();
             });
 
-            Assert.Equal("An unhandled error occurred.|Lost\n.", messages);
+            Assert.Equal("An unhandled error occurred.|Lost", messages);
         }
 
         [Fact]

@@ -163,6 +163,16 @@ namespace alleNor.Tests
         [Fact]
         public void FailedCheckShowsTheErrorDialog()
         {
+            // A registered version that isn't one fails reading the program list, the check's work itself.
+            _service.MarkProgramAsUpdatable("Unreadable", "1", "/tmp", true);
+            var started = StartForm();
+            // The error dialog: without an entry assembly Mono names the product after alleNor.Common.
+            Answer(started, "alleNor.Common", DialogResult.Cancel);
+            Assert.True(SpinWait.SpinUntil(() => started.AvailUpdates != null, 10000));
+            Assert.Empty(started.AvailUpdates);
+            started.Invoke((Action)started.Close);
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\alleNor\\Update");
+
             var form = new MainForm { ProgramInfo = new ProgramInfo { Name = "broken", Path = "/tmp", Version = new Version(1, 0) } };
             string message = null, details = null;
 
@@ -173,7 +183,7 @@ namespace alleNor.Tests
                 dialog.Close();
             });
 
-            Assert.Equal("The check for updates failed.|Checking for updates of broken failed\n.", message);
+            Assert.Equal("The check for updates failed.|Checking for updates of broken failed", message);
             Assert.Contains("----------------------- Checking for updates of broken failed", details);
             Assert.Contains("(500)", details);
             Assert.Empty(form.AvailUpdates);

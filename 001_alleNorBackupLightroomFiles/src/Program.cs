@@ -13,6 +13,9 @@ namespace alleNor.BackupLightroomFiles
     {
         internal static bool HasErrors;
 
+        // Parameters stays unset when its validation throws, so "q" is then read from the arguments.
+        private static bool silentOnInvalidParameters;
+
         /// <summary>
         /// Returns 0 on success or when nothing matches the rating, and 1 when any step set
         /// HasErrors or an exception escaped.
@@ -118,6 +121,7 @@ namespace alleNor.BackupLightroomFiles
             }
             catch (ArgumentException ex)
             {
+                silentOnInvalidParameters = args.ParseParams().ContainsKey("q");
                 // An ArgumentException with an empty message uses the generic text; ParamName
                 // holds either the parameter key or a full resource message, so it is always
                 // appended.
@@ -146,9 +150,9 @@ namespace alleNor.BackupLightroomFiles
             }
             Console.WriteLine(Resources.Usage_0, thisAssName.Name);
 
-            // Parameters may still be null here when the constructor threw, so null means "not
-            // silent".
-            if (CatalogService.Instance.Parameters == null || !CatalogService.Instance.Parameters.SilentMode)
+            // Parameters may still be null here when the constructor threw; then the arguments
+            // tell whether it is silent.
+            if (CatalogService.Instance.Parameters == null ? !silentOnInvalidParameters : !CatalogService.Instance.Parameters.SilentMode)
             {
                 Console.WriteLine(Resources.PressAnyKeyToExit);
                 Console.ReadKey();

@@ -141,7 +141,9 @@ namespace alleNor.Updater
                 progressOverall.Value = progressOverall.Maximum;
                 progressBar.Value = progressBar.Maximum;
 
-                ResultWithError result = (ResultWithError)e.Result;
+                // A failure of the work itself, e.g. reading the program list, comes in e.Error,
+                // and e.Result then throws; it is reported like a failed check.
+                ResultWithError result = e.Error != null ? new ResultWithError(new List<ProgramInfo>(), e.Error) : (ResultWithError)e.Result;
                 if (result.Error != null)
                 {
                     ReportException(Resources.CheckFailed, result.Error);

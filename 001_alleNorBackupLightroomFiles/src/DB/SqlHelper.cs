@@ -9,8 +9,8 @@ namespace alleNor.BackupLightroomFiles.DB
     /// </summary>
     public static SQLiteConnection GetConnection(string dbFileName)
     {
-      // The file name is concatenated unquoted into the connection string.
-      return new SQLiteConnection("Data Source=" + dbFileName);
+      // The builder quotes the file name, so a ';' in it stays part of the name.
+      return new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = dbFileName }.ConnectionString);
     }
   }
 }

@@ -88,7 +88,7 @@ namespace alleNor.Updater.Services
 
 			using (WebResponse response = request.GetResponse())
 			{
-				var data = new Byte[response.ContentLength];
+				var data = new Byte[Math.Max(0, response.ContentLength)];
 				using (Stream stream = request.GetResponse().GetResponseStream())
 				{
 					using (MemoryStream ms = new MemoryStream())
@@ -149,6 +149,7 @@ namespace alleNor.Updater.Services
 				process.StartInfo = processInfo;
 
 				process.Start();
+				process.Dispose();
 			}
 		}
 
@@ -206,9 +207,11 @@ namespace alleNor.Updater.Services
 				string location = key.GetValue(null) as string ?? "";
 				if (!location.EndsWith("\\")) location += "\\";
 				String versionString = key.GetValue("Version") as String ?? "0.0.0.0";
+				key.Close();
 
 				yield return new ProgramInfo() { Name = name, Path = location, Version = new Version(versionString) };
 			}
+			root.Close();
 		}
 
 		public void UpdateRegistryValues(UpdateInfo info)
@@ -216,6 +219,7 @@ namespace alleNor.Updater.Services
 			RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\alleNor\\Update\\" + info.Program);
 			key.SetValue(null, info.ProgramInfo.Path);
 			key.SetValue("Version", info.VersionString);
+			key.Close();
 		}
 
 		public void MarkProgramAsUpdatable(String program, String version, String location, Boolean mayUpdate)
@@ -225,6 +229,7 @@ namespace alleNor.Updater.Services
 				RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\alleNor\\Update\\" + program);
 				key.SetValue(null, location.EndsWith("\\") ? location : location + "\\");
 				key.SetValue("Version", version);
+				key.Close();
 			}
 			else
 			{
@@ -245,6 +250,7 @@ namespace alleNor.Updater.Services
 			{
 				run.DeleteValue("alleNor Updater", false);
 			}
+			run.Close();
 		}
 
 		private Byte[] ReadData(String program, String file)
@@ -252,6 +258,15 @@ namespace alleNor.Updater.Services
 			WebRequest request = WebRequest.Create(String.Format(UpdateURL, program) + file);
 			using (WebResponse response = request.GetResponse())
 			{
+				// Without a Content-Length (-1) the answer is read to its end.
+				if (response.ContentLength < 0)
+				{
+					using (MemoryStream ms = new MemoryStream())
+					{
+						response.GetResponseStream().CopyTo(ms);
+						return ms.ToArray();
+					}
+				}
 				var data = new Byte[response.ContentLength];
 				using (Stream stream = request.GetResponse().GetResponseStream())
 				{

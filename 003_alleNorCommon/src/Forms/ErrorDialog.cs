@@ -113,7 +113,7 @@ namespace alleNor.Common.Forms
             int height = f.lblMessage.Top + f.lblMessage.Height;
             if (errorMessages.Length > 1)
             {
-                f.lblMessages2.Text = string.Join("\n\n", errorMessages, 1, errorMessages.Length - 1) + "\n.";
+                f.lblMessages2.Text = string.Join("\n\n", errorMessages, 1, errorMessages.Length - 1);
                 f.lblAdditional.Visible = true;
                 f.lblMessages2.Visible = true;
                 
@@ -141,7 +141,8 @@ namespace alleNor.Common.Forms
             f.tbTechnical.Height = 300;
             
             // btnOK carries DialogResult.Cancel, so a normal close returns Cancel.
-            return f.ShowDialog();
+            using (f)
+                return f.ShowDialog();
         }
 
         /// <summary>

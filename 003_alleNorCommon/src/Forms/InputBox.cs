@@ -108,6 +108,7 @@ namespace alleNor.Common.Forms
             // The caller's value changes only on OK, and otherwise keeps its prefilled text.
             if (dialogResult == DialogResult.OK)
                 value = textBox.Text;
+            form.Dispose();
                 
             return dialogResult;
         }

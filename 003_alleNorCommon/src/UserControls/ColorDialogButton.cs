@@ -24,12 +24,13 @@ namespace alleNor.Common.UserControls {
         protected override void OnPaint(PaintEventArgs e) {
             base.OnPaint(e);
 
-            // Example: clip at Y 0 with height 23 gives offset 6, so the 10 by 10 swatch sits 6
+            // Example: a client height of 23 gives offset 6, so the 10 by 10 swatch sits 6
             // pixels in from the top and left.
-            int offset = (e.ClipRectangle.Y + e.ClipRectangle.Height - 10) / 2;
-            e.Graphics.FillRectangle(new SolidBrush(SelectedColor),
-                e.ClipRectangle.X + offset, e.ClipRectangle.Y + offset,
-                10, 10);
+            int offset = (ClientRectangle.Y + ClientRectangle.Height - 10) / 2;
+            using (var brush = new SolidBrush(SelectedColor))
+                e.Graphics.FillRectangle(brush,
+                    ClientRectangle.X + offset, ClientRectangle.Y + offset,
+                    10, 10);
 
         }
 

@@ -57,11 +57,12 @@ namespace alleNor.Common.UserControls {
         protected override void OnPaint(PaintEventArgs e) {
             base.OnPaint(e);
 
-            // Same swatch placement as in ColorDialogButton: height 23 at Y 0 gives offset 6.
-            int offset = (e.ClipRectangle.Y + e.ClipRectangle.Height - 10) / 2;
-            e.Graphics.FillRectangle(new SolidBrush(_selectedColor),
-                e.ClipRectangle.X + offset, e.ClipRectangle.Y + offset,
-                10, 10);
+            // Same swatch placement as in ColorDialogButton: client height 23 gives offset 6.
+            int offset = (ClientRectangle.Y + ClientRectangle.Height - 10) / 2;
+            using (var brush = new SolidBrush(_selectedColor))
+                e.Graphics.FillRectangle(brush,
+                    ClientRectangle.X + offset, ClientRectangle.Y + offset,
+                    10, 10);
         }
 
         protected override void OnClick(System.EventArgs e) {

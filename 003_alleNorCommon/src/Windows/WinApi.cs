@@ -23,9 +23,9 @@ namespace alleNor.Common.Windows {
             // stripped, as the vk argument expects.
             Keys value = key & ~Keys.Alt & ~Keys.Control & ~Keys.Shift;
 
-            // The same form and key always yield the same id. Different form and key pairs may
-            // still produce equal ids.
-            Int32 id = f.GetHashCode() ^ key.GetHashCode();
+            // The same form and key always yield the same id, within the application range 0 to
+            // 0xBFFF. Different form and key pairs may still produce equal ids.
+            Int32 id = (f.GetHashCode() ^ key.GetHashCode()) & 0xBFFF;
 
             Int32 iRes = RegisterHotKey(f.Handle, id, mod, (Int32)value);
             if (throwExceptionOnFailure && iRes == 0)
