@@ -200,11 +200,11 @@ namespace alleNor.Common.Forms
         }
         
         private void CheckForUpdates(object sender, EventArgs e) {
-            string uri;
+            string programName;
             string dir;
             Version ver;
-            Util.GetProgramUpdateInformation(out uri, out dir, out ver);
-            Util.RunUpdater(string.Format("-p \"{0}\" -d \"{1}\" -v {2}", uri, dir, ver));
+            Util.GetProgramUpdateInformation(out programName, out dir, out ver);
+            Util.RunUpdater(string.Format("-p \"{0}\" -d \"{1}\" -v {2}", programName, dir, ver));
         }
     }
 }
