@@ -27,14 +27,14 @@ namespace alleNor.Updater.Services
         /// length; the dictionary is 1 &lt;&lt; 21 = 2 MiB.
         /// </summary>
         private static readonly object[] properties = {
-										(Int32)(1 << 21),
-										(Int32)(2),
-										(Int32)(3),
-										(Int32)(0),
-										(Int32)(2),
-										(Int32)(128),
+										1 << 21,
+										2,
+										3,
+										0,
+										2,
+										128,
 										"bt4",
-										(Boolean)false
+										false
 									};
 
 
