@@ -88,20 +88,16 @@ namespace alleNor.Updater.Services
 
 			using (WebResponse response = request.GetResponse())
 			{
-				var data = new Byte[Math.Max(0, response.ContentLength)];
 				using (Stream stream = request.GetResponse().GetResponseStream())
 				{
-					using (MemoryStream ms = new MemoryStream())
-					{
-						var update = UnzipUpdate(stream, ui);
-						// Mono's registry keeps key names in lower case, so GetPrograms may name a program so.
-						if (!String.Equals(info.Name, update.Program, StringComparison.OrdinalIgnoreCase) || info.Version >= update.Version)
-							throw new InvalidDataException(String.Format(Resources.UpdateIncompatible, update.Program, update.Version, info.Name, info.Version));
+					var update = UnzipUpdate(stream, ui);
+					// Mono's registry keeps key names in lower case, so GetPrograms may name a program so.
+					if (!String.Equals(info.Name, update.Program, StringComparison.OrdinalIgnoreCase) || info.Version >= update.Version)
+						throw new InvalidDataException(String.Format(Resources.UpdateIncompatible, update.Program, update.Version, info.Name, info.Version));
 
-						update.ProgramInfo = info;
+					update.ProgramInfo = info;
 
-						return update;
-					}
+					return update;
 				}
 			}
 		}
